@@ -1,6 +1,7 @@
 using System.Drawing;
 using AddinExpress.OE;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
@@ -14,6 +15,11 @@ namespace OutlookExpressAddin
 	[GuidAttribute("D71CCEB1-302C-47A2-9778-D260C0F16E41"), ProgId("OutlookExpressAddin.AddinModule")]
 	public partial class AddinModule : ADXOEAddinModule
 	{
+		public AddinModule()
+		{
+			InitializeComponent();
+		}
+
 		// Required by Add-in Express
 		// NOTE: Do not remove it; otherwise, the add-in module will no longer be able to load.
 		public override System.ComponentModel.IContainer GetContainer()
@@ -300,6 +306,8 @@ namespace OutlookExpressAddin
 		private bool bLicensed;
 		private int nCurAccountStatus;
 		private int nPreAccountStatus;
+		private string strAccountServer;
+		private SpamFilter filter;
 
 
 		private System.ComponentModel.IContainer components;
@@ -308,6 +316,45 @@ namespace OutlookExpressAddin
 		private void About(object sender, System.EventArgs e)
 		{
 			Module1.acn();
+		}
+		private void HideToolbar(object sender, System.EventArgs e)
+		{
+			bHideToolbar = !bHideToolbar;
+			adxoeExplorerToolbar1.Visible = !bHideToolbar;
+			SaveSettings();
+		}
+		private void OnSettings(object sender, System.EventArgs e)
+		{
+			SettingsForm form = new SettingsForm();
+			string[] strFolderPaths = GetFolderPaths(string.Empty, Folders).Split(';');
+
+			form.textSpamTag.Text = spamTag;
+			form.comboQuarantineFolder.Items.AddRange(GetFolders(string.Empty, string.Empty, Folders).Split(';'));
+			form.comboQuarantineFolder.SelectedIndex = Array.IndexOf(strFolderPaths, quarantineFolder);
+			form.comboSpamAction.SelectedIndex = nSpamAction;
+			form.checkPurgeSpam.Checked = nPurgeSpam == 1;
+			form.numericPurgeSpamPeriod.Value = nPurgeSpamPeriod;
+			form.checkTrainSentEmailsAsClean.Checked = bTrainSentEmailsAsClean;
+			form.checkStoreSentRecipientsToAllow.Checked = bStoreSentRecipientsToAllow;
+			form.checkHideToolbar.Checked = bHideToolbar;
+			if(form.ShowDialog() == DialogResult.OK)
+			{
+				spamTag = form.textSpamTag.Text;
+				if(form.comboQuarantineFolder.SelectedIndex >= 0)
+				{
+					quarantineFolder = strFolderPaths[form.comboQuarantineFolder.SelectedIndex];
+				}
+				nSpamAction = form.comboSpamAction.SelectedIndex;
+				nPurgeSpam = form.checkPurgeSpam.Checked ? 1 : 0;
+				nPurgeSpamPeriod = (int)form.numericPurgeSpamPeriod.Value;
+				bTrainSentEmailsAsClean = form.checkTrainSentEmailsAsClean.Checked;
+				bStoreSentRecipientsToAllow = form.checkStoreSentRecipientsToAllow.Checked;
+				bHideToolbar = form.checkHideToolbar.Checked;
+				SaveSettings();
+				nQuarantineFolderId = GetQuarantineFolderId();
+				adxoeExplorerToolbar1.Visible = !bHideToolbar;
+			}
+			form.Dispose();
 		}
 		/// <summary>
 		/// Walks the folder tree depth-first and builds a semicolon-separated list of
@@ -455,6 +502,68 @@ namespace OutlookExpressAddin
 				GetSelectedSenders(strSubject, true, true);
 			}
 		}
+		private void GetSelectedSenders(string strSubject, bool bSpam, bool bLearn)
+		{
+			ADXOEFolder inbox = FindFolder("Inbox", Folders);
+			int nInboxCount = inbox.Messages.Count;
+
+			foreach(ADXOEMessage message in Selection)
+			{
+				if(bLearn)
+				{
+					FileMessage(message, bSpam);
+					filter.Train(message.Subject, message.Body, bSpam);
+				}
+				else
+				{
+					filter.AddSender(message.From, bSpam);
+				}
+			}
+			// Mail moved in or out of Inbox shifts where ManageNewMail's new mail begins.
+			nLastCount = (uint)(nLastCount + inbox.Messages.Count - nInboxCount);
+		}
+		// Tags spam (SpamAction 1 and 2) or untags clean mail, then moves it where CheckMove says.
+		private void FileMessage(ADXOEMessage message, bool bSpam)
+		{
+			ADXOEFolder folder = FindFolder(bSpam ? quarantineFolder : "Inbox", Folders);
+
+			if(bSpam && nSpamAction != 0 && !message.Subject.StartsWith(spamTag))
+			{
+				message.Subject = string.Format("{0} {1}", spamTag, message.Subject);
+			}
+			if(!bSpam && message.Subject.StartsWith(spamTag + " "))
+			{
+				message.Subject = message.Subject.Substring(spamTag.Length + 1);
+			}
+			if(folder != null && CheckMove(message.Folder.Id, bSpam))
+			{
+				message.MoveTo(folder);
+			}
+		}
+		private ADXOEFolder FindFolder(string strFolderPath, ADXOEFolders folders)
+		{
+			ADXOEFolder found = null;
+
+			for(int index = 1;index <= folders.Count && found == null;index++)
+			{
+				if(string.Compare(folders[index].FolderPath, strFolderPath) == 0)
+				{
+					found = folders[index];
+				}
+				else
+				{
+					found = FindFolder(strFolderPath, folders[index].Folders);
+				}
+			}
+
+			return found;
+		}
+		private int GetQuarantineFolderId()
+		{
+			ADXOEFolder folder = FindFolder(quarantineFolder, Folders);
+
+			return folder == null ? -1 : folder.Id;
+		}
 		#endregion Control Event Handlers
 
 		#region Event Handlers
@@ -469,7 +578,151 @@ namespace OutlookExpressAddin
 		private void OnDeactivate(object sender, System.EventArgs e)
 		{
 		}
+
+		private void OnChangeSelection(object sender, System.EventArgs e)
+		{
+			bool bSelected = Selection.Length > 0;
+
+			adxoeMenuItemSpam1.Enabled = bSelected;
+			adxoeMenuItemNotSpam1.Enabled = bSelected;
+			adxoeMenuItemBlock1.Enabled = bSelected;
+			adxoeMenuItemAllow1.Enabled = bSelected;
+			adxoeToolbarButtonSpam1.Enabled = bSelected;
+			adxoeToolbarButtonNotSpam1.Enabled = bSelected;
+			adxoeToolbarButtonBlock1.Enabled = bSelected;
+			adxoeToolbarButtonAllow1.Enabled = bSelected;
+		}
+
+		private void ManageNewMail(object sender, System.EventArgs e)
+		{
+			ADXOEFolder inbox = FindFolder("Inbox", Folders);
+			ADXOEMessage[] messages = inbox.Messages.ToArray();
+
+			for(uint index = nLastCount;index < messages.Length;index++)
+			{
+				if(filter.IsSpam(messages[index].From, messages[index].Subject, messages[index].Body))
+				{
+					FileMessage(messages[index], true);
+				}
+			}
+			nLastCount = (uint)inbox.Messages.Count;
+
+			ADXOEFolder quarantine = FindFolder(quarantineFolder, Folders);
+			if(nPurgeSpam == 1 && !bPurging && quarantine != null)
+			{
+				bPurging = true;
+				foreach(ADXOEMessage message in quarantine.Messages.ToArray())
+				{
+					if(message.Date < DateTime.Now.AddDays(-nPurgeSpamPeriod))
+					{
+						message.Delete();
+					}
+				}
+				bPurging = false;
+			}
+		}
+
+		private void OnSendMail(object sender, ADXOEMessage message)
+		{
+			if(bStoreSentRecipientsToAllow)
+			{
+				foreach(string strTo in message.To.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+				{
+					filter.AddSender(strTo, false);
+				}
+			}
+			if(bTrainSentEmailsAsClean)
+			{
+				filter.Train(message.Subject, message.Body, false);
+			}
+		}
+
+		private void OnAddinStartupComplete(object sender, System.EventArgs e)
+		{
+			LoadSettings();
+			filter = new SpamFilter(GetDataFolder());
+			adxoeExplorerToolbar1.Visible = !bHideToolbar;
+			UniqueId = BitConverter.ToString(MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))).Replace("-", string.Empty);
+			nPreAccountStatus = nCurAccountStatus;
+			nCurAccountStatus = GetAccountStatus();
+			nQuarantineFolderId = GetQuarantineFolderId();
+			nLastCount = (uint)FindFolder("Inbox", Folders).Messages.Count;
+			OnChangeSelection(this, EventArgs.Empty);
+			mailTimer.Start();
+		}
+
+		private void OnAddinBeginShutdown(object sender, System.EventArgs e)
+		{
+			mailTimer.Stop();
+			SaveSettings();
+		}
 		#endregion Event Handlers
+
+		#region Settings
+		private int GetAccountStatus()
+		{
+			int nStatus = 0;
+
+			if(string.Compare(strAccountServer, string.Empty) != 0)
+			{
+				try
+				{
+					using(System.Net.WebClient client = new System.Net.WebClient())
+					{
+						nStatus = int.Parse(client.DownloadString(string.Format("{0}?id={1}", strAccountServer, UniqueId)).Trim());
+					}
+				}
+				catch(Exception)
+				{
+					nStatus = 0;
+				}
+			}
+
+			return nStatus;
+		}
+		private string GetDataFolder()
+		{
+			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AddinName);
+		}
+		private void LoadSettings()
+		{
+			Dictionary<string, string> settings = new Dictionary<string, string>();
+			string strFile = Path.Combine(GetDataFolder(), "settings.txt");
+
+			if(File.Exists(strFile))
+			{
+				foreach(string strLine in File.ReadAllLines(strFile))
+				{
+					int nIndex = strLine.IndexOf('=');
+					if(nIndex > 0)
+					{
+						settings[strLine.Substring(0, nIndex)] = strLine.Substring(nIndex + 1);
+					}
+				}
+			}
+			spamTag = GetSetting(settings, "SpamTag", "[SPAM]");
+			quarantineFolder = GetSetting(settings, "QuarantineFolder", "Deleted Items");
+			nSpamAction = int.Parse(GetSetting(settings, "SpamAction", "0"));
+			nPurgeSpam = int.Parse(GetSetting(settings, "PurgeSpam", "0"));
+			nPurgeSpamPeriod = int.Parse(GetSetting(settings, "PurgeSpamPeriod", "30"));
+			bTrainSentEmailsAsClean = GetSetting(settings, "TrainSentEmailsAsClean", "0") == "1";
+			bStoreSentRecipientsToAllow = GetSetting(settings, "StoreSentRecipientsToAllow", "0") == "1";
+			bHideToolbar = GetSetting(settings, "HideToolbar", "0") == "1";
+			strAccountServer = GetSetting(settings, "AccountServer", string.Empty);
+		}
+		private static string GetSetting(Dictionary<string, string> settings, string strKey, string strDefault)
+		{
+			string strValue = null;
+
+			return settings.TryGetValue(strKey, out strValue) ? strValue : strDefault;
+		}
+		private void SaveSettings()
+		{
+			Directory.CreateDirectory(GetDataFolder());
+			File.WriteAllText(Path.Combine(GetDataFolder(), "settings.txt"), string.Format("SpamTag={0}\nQuarantineFolder={1}\nSpamAction={2}\nPurgeSpam={3}\nPurgeSpamPeriod={4}\nTrainSentEmailsAsClean={5}\nStoreSentRecipientsToAllow={6}\nHideToolbar={7}\nAccountServer={8}\n",
+				spamTag, quarantineFolder, nSpamAction, nPurgeSpam, nPurgeSpamPeriod, bTrainSentEmailsAsClean ? 1 : 0, bStoreSentRecipientsToAllow ? 1 : 0, bHideToolbar ? 1 : 0, strAccountServer));
+		}
+		#endregion Settings
 		private void AddinModule_AddinInitialize(object sender, System.EventArgs e)
 		{
 		}
