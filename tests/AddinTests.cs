@@ -163,10 +163,11 @@ namespace Tests
 			Field(host, "nCurAccountStatus", 1);
 			host.Run("select", "Inbox", "1");
 			host.Run("click", "Block");
+			host.Run("click", "Spam");
 			host.Run("receive", Mail("new", "bad@x.com", "offer"));
 			host.Run("receive", Mail("new", "other@x.com", "offer"));
 			host.Run("wait", "5");
-			Assert.Equal(new string[] { "hello", "[SPAM] offer", "offer" }, Subjects(host, "Inbox"));
+			Assert.Equal(new string[] { "[SPAM] hello", "[SPAM] offer", "offer" }, Subjects(host, "Inbox"));
 			Assert.Equal(new string[] { "recent" }, Subjects(host, "Deleted Items"));
 			host.Stop();
 		}
