@@ -51,13 +51,14 @@ namespace OutlookExpressAddin
 			}
 			else if(!allowList.Contains(strAddress) && nMessages[0] > 0 && nMessages[1] > 0)
 			{
+				List<string> words = GetWords(strSubject, strBody);
 				HashSet<string> vocabulary = new HashSet<string>(wordCounts[0].Keys);
 				vocabulary.UnionWith(wordCounts[1].Keys);
 				double[] dScores = new double[2];
 				for(int nClass = 0;nClass < 2;nClass++)
 				{
 					dScores[nClass] = Math.Log((double)nMessages[nClass] / (nMessages[0] + nMessages[1]));
-					foreach(string strWord in GetWords(strSubject, strBody))
+					foreach(string strWord in words)
 					{
 						int nCount = 0;
 						wordCounts[nClass].TryGetValue(strWord, out nCount);
@@ -94,11 +95,12 @@ namespace OutlookExpressAddin
 		public void AddSender(string strFrom, bool bBlock)
 		{
 			string strAddress = strFrom.Trim().ToLowerInvariant();
+			List<string> list = bBlock ? blockList : allowList;
 
 			(bBlock ? allowList : blockList).Remove(strAddress);
-			if(!(bBlock ? blockList : allowList).Contains(strAddress))
+			if(!list.Contains(strAddress))
 			{
-				(bBlock ? blockList : allowList).Add(strAddress);
+				list.Add(strAddress);
 			}
 			WriteLines("allow.txt", allowList);
 			WriteLines("block.txt", blockList);
