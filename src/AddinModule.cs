@@ -738,8 +738,7 @@ namespace OutlookExpressAddin
 		public void adp()
 		{
 			System.GC.SuppressFinalize(this);
-			// Dispose(false) skips disposing components, so only the base class cleanup runs here.
-			Dispose(false);
+			Dispose(true);
 		}
 	}
 }

@@ -81,6 +81,8 @@ namespace Tests
 			Assert.Equal(0, Field(host, "nCurAccountStatus"));
 			Assert.Single(host.FindFolder("Inbox").Messages);
 			host.Stop();
+			((AddinModule)host.Addins[0]).adp();
+			Assert.Empty(host.Addins[0].GetContainer().Components);
 		}
 
 		[Fact]
