@@ -315,7 +315,7 @@ namespace OutlookExpressAddin
 		#region Control Event Handlers
 		private void About(object sender, System.EventArgs e)
 		{
-			Module1.acn();
+			AboutBox.Show();
 		}
 		private void HideToolbar(object sender, System.EventArgs e)
 		{

@@ -3,11 +3,11 @@ using System.Windows.Forms;
 
 namespace OutlookExpressAddin
 {
-	public class Module1
+	public class AboutBox
 	{
-		public static void acn()
+		public static void Show()
 		{
-			AssemblyName name = typeof(Module1).Assembly.GetName();
+			AssemblyName name = typeof(AboutBox).Assembly.GetName();
 
 			MessageBox.Show(string.Format("{0} {1}", name.Name, name.Version), "About");
 		}
