@@ -735,7 +735,7 @@ namespace OutlookExpressAddin
 			}
 			base.Dispose(Disposing);
 		}
-		public void adp()
+		public void DisposeModule()
 		{
 			System.GC.SuppressFinalize(this);
 			Dispose(true);

@@ -81,7 +81,7 @@ namespace Tests
 			Assert.Equal(0, Field(host, "nCurAccountStatus"));
 			Assert.Single(host.FindFolder("Inbox").Messages);
 			host.Stop();
-			((AddinModule)host.Addins[0]).adp();
+			((AddinModule)host.Addins[0]).DisposeModule();
 			Assert.Empty(host.Addins[0].GetContainer().Components);
 		}
 
