@@ -42,9 +42,8 @@ namespace OutlookExpressAddin
 		}
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = null;
 			this.components = new System.ComponentModel.Container();
-			resources = new System.ComponentModel.ComponentResourceManager(typeof(AddinModule));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AddinModule));
 			this.adxoeExplorerMenubar1 = new AddinExpress.OE.ADXOEExplorerMenubar(this.components);
 			this.adxoeMenuItemFile1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
 			this.adxoeMenuItemEdit1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
@@ -371,7 +370,6 @@ namespace OutlookExpressAddin
 				// The folder collection is indexed from 1 to Count, not from 0.
 				for(int index = 1;index <= folders.Count;index++)
 				{
-					strName = null;
 					if(string.Compare(strFolder, string.Empty) == 0)
 					{
 						strName = folders[index].Name;
@@ -409,8 +407,6 @@ namespace OutlookExpressAddin
 			{
 				for(int index = 1;index <= folders.Count;index++)
 				{
-					strName = null;
-
 					strName = folders[index].FolderPath;
 
 					if(string.Compare(strFolderPathList, string.Empty) == 0)
@@ -461,45 +457,33 @@ namespace OutlookExpressAddin
 		}
 		private void OnAllow(object sender, System.EventArgs e)
 		{
-			string strSubject = null;
-
 			// Acts only when either the previous or current account status is 1. The four handlers
 			// differ only in their flags: Spam (true, true), Not Spam (false, true), Block (true,
 			// false), Allow (false, false).
 			if(nPreAccountStatus == 1 || nCurAccountStatus == 1)
 			{
-				strSubject = "";
-				GetSelectedSenders(strSubject, false, false);
+				GetSelectedSenders(string.Empty, false, false);
 			}
 		}
 		private void OnBlock(object sender, System.EventArgs e)
 		{
-			string strSubject = null;
-
 			if(nPreAccountStatus == 1 || nCurAccountStatus == 1)
 			{
-				strSubject = "";
-				GetSelectedSenders(strSubject, true, false);
+				GetSelectedSenders(string.Empty, true, false);
 			}
 		}
 		private void OnNotSpam(object sender, System.EventArgs e)
 		{
-			string strSubject = null;
-
 			if(nPreAccountStatus == 1 || nCurAccountStatus == 1)
 			{
-				strSubject = "";
-				GetSelectedSenders(strSubject, false, true);
+				GetSelectedSenders(string.Empty, false, true);
 			}
 		}
 		private void OnSpam(object sender, System.EventArgs e)
 		{
-			string strSubject = null;
-
 			if(nPreAccountStatus == 1 || nCurAccountStatus == 1)
 			{
-				strSubject = "";
-				GetSelectedSenders(strSubject, true, true);
+				GetSelectedSenders(string.Empty, true, true);
 			}
 		}
 		private void GetSelectedSenders(string strSubject, bool bSpam, bool bLearn)
