@@ -49,7 +49,7 @@ namespace OutlookExpressAddin
 			this.adxoeMenuItemEdit1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
 			this.adxoeMenuItemView1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
 			this.adxoeMenuItemTools1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
-			this.adxoeMenuItem1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
+			this.adxoeMenuItemAntiSpam1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
 			this.adxoeMenuItemSpam1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
 			this.adxoeMenuItemNotSpam1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
 			this.adxoeMenuItemBlock1 = new AddinExpress.OE.ADXOEMenuItem(this.components);
@@ -96,20 +96,20 @@ namespace OutlookExpressAddin
 			// adxoeMenuItemTools1
 			// 
 			this.adxoeMenuItemTools1.Caption = "Tools";
-			this.adxoeMenuItemTools1.Controls.Add(this.adxoeMenuItem1);
+			this.adxoeMenuItemTools1.Controls.Add(this.adxoeMenuItemAntiSpam1);
 			this.adxoeMenuItemTools1.ControlTag = "6c6efac7-06e6-44c3-8587-93912b0d98b2";
 			// 
-			// adxoeMenuItem1
+			// adxoeMenuItemAntiSpam1
 			// 
-			this.adxoeMenuItem1.Caption = "Mailguard AntiSpam";
-			this.adxoeMenuItem1.Controls.Add(this.adxoeMenuItemSpam1);
-			this.adxoeMenuItem1.Controls.Add(this.adxoeMenuItemNotSpam1);
-			this.adxoeMenuItem1.Controls.Add(this.adxoeMenuItemBlock1);
-			this.adxoeMenuItem1.Controls.Add(this.adxoeMenuItemAllow1);
-			this.adxoeMenuItem1.Controls.Add(this.adxoeMenuItemSettings1);
-			this.adxoeMenuItem1.Controls.Add(this.adxoeMenuItemHideToolbar1);
-			this.adxoeMenuItem1.Controls.Add(this.adxoeMenuItemAbout1);
-			this.adxoeMenuItem1.ControlTag = "086563ce-9c37-489b-992b-a835517186c6";
+			this.adxoeMenuItemAntiSpam1.Caption = "Mailguard AntiSpam";
+			this.adxoeMenuItemAntiSpam1.Controls.Add(this.adxoeMenuItemSpam1);
+			this.adxoeMenuItemAntiSpam1.Controls.Add(this.adxoeMenuItemNotSpam1);
+			this.adxoeMenuItemAntiSpam1.Controls.Add(this.adxoeMenuItemBlock1);
+			this.adxoeMenuItemAntiSpam1.Controls.Add(this.adxoeMenuItemAllow1);
+			this.adxoeMenuItemAntiSpam1.Controls.Add(this.adxoeMenuItemSettings1);
+			this.adxoeMenuItemAntiSpam1.Controls.Add(this.adxoeMenuItemHideToolbar1);
+			this.adxoeMenuItemAntiSpam1.Controls.Add(this.adxoeMenuItemAbout1);
+			this.adxoeMenuItemAntiSpam1.ControlTag = "086563ce-9c37-489b-992b-a835517186c6";
 			// 
 			// adxoeMenuItemSpam1
 			// 
@@ -264,7 +264,7 @@ namespace OutlookExpressAddin
 		AddinExpress.OE.ADXOEMenuItem adxoeMenuItemEdit1;
 		AddinExpress.OE.ADXOEMenuItem adxoeMenuItemView1;
 		AddinExpress.OE.ADXOEMenuItem adxoeMenuItemTools1;
-		AddinExpress.OE.ADXOEMenuItem adxoeMenuItem1;
+		AddinExpress.OE.ADXOEMenuItem adxoeMenuItemAntiSpam1;
 		AddinExpress.OE.ADXOEMenuItem adxoeMenuItemSpam1;
 		AddinExpress.OE.ADXOEMenuItem adxoeMenuItemNotSpam1;
 		AddinExpress.OE.ADXOEMenuItem adxoeMenuItemBlock1;
